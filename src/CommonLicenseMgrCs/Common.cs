@@ -74,12 +74,12 @@ namespace CommonLicenseMgrCs
                 try
                 {
                     str_ExecutionPath = Assembly.GetExecutingAssembly().Location;
-                    str_ExecutionPath = str_ExecutionPath.Substring(0, str_ExecutionPath.LastIndexOf('\\'));
+                    str_ExecutionPath = str_ExecutionPath.Substring(0, str_ExecutionPath.LastIndexOf(Path.DirectorySeparatorChar));
                     if (str_ExecutionPath.EndsWith("FSA", StringComparison.OrdinalIgnoreCase) ||
                         str_ExecutionPath.EndsWith("LUPER", StringComparison.OrdinalIgnoreCase) ||
                         str_ExecutionPath.EndsWith("LADC", StringComparison.OrdinalIgnoreCase))
                     {
-                        str_ExecutionPath = str_ExecutionPath.Substring(0, str_ExecutionPath.LastIndexOf('\\'));
+                        str_ExecutionPath = str_ExecutionPath.Substring(0, str_ExecutionPath.LastIndexOf(Path.DirectorySeparatorChar));
                     }
                 }
                 catch (Exception)

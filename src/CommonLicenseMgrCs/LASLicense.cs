@@ -7,12 +7,10 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
-using CommonLicenseMgrCs.LicenseCopyLocations;
 using com.softwarekey.Client.Licensing;
 using com.softwarekey.Client.WebService.XmlActivationService;
 using com.softwarekey.Client.WebService.XmlLicenseFileService;
 using Ionic.Zip;
-using CommonLicenseMgrCs.LASException;
 using System.Globalization;
 
 namespace CommonLicenseMgrCs
@@ -249,10 +247,10 @@ namespace CommonLicenseMgrCs
                 using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.ClassesRoot, Microsoft.Win32.RegistryView.Default)
                     .OpenSubKey(LASLicCopy.DefaultFirstLicLoc, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
-                    if (key.GetSubKeyNames().Contains("SYSAZO_FIRST_LIC"))
+                    if (key.GetSubKeyNames().Contains("SYSAZO_FIRST_LIC", StringComparer.OrdinalIgnoreCase))
                     {
                         Microsoft.Win32.RegistryKey justLic = key.OpenSubKey("SYSAZO_FIRST_LIC");
-                        if (justLic.GetSubKeyNames().Contains("SYSAZO_FIRST_LIC"))
+                        if (justLic.GetSubKeyNames().Contains("SYSAZO_FIRST_LIC", StringComparer.OrdinalIgnoreCase))
                         {
                             Microsoft.Win32.RegistryKey key1 = justLic.OpenSubKey("SYSAZO_FIRST_LIC");
                             String[] values = key1.GetValueNames();
@@ -263,7 +261,7 @@ namespace CommonLicenseMgrCs
                                 originalEvaluationExpired = (m_nDaysLeftInEvaluation <= 0);
                             }
                         }
-                        else if (justLic.GetSubKeyNames().Contains("CIL_TSRIF_EDIPEL"))
+                        else if (justLic.GetSubKeyNames().Contains("CIL_TSRIF_EDIPEL", StringComparer.OrdinalIgnoreCase))
                         {
                             Microsoft.Win32.RegistryKey key1 = justLic.OpenSubKey("CIL_TSRIF_EDIPEL");
                             String[] values = key1.GetValueNames();
@@ -291,7 +289,7 @@ namespace CommonLicenseMgrCs
                         }
                         else
                         {
-                            var key1 = key.CreateSubKey("CIL_TSRIF_EDIPEL");
+                            var key1 = key.CreateSubKey(@"SYSAZO_FIRST_LIC\CIL_TSRIF_EDIPEL");
                             key1.SetValue("winDaysdll", Common.EncryptString("7"));
                             DateTime dtCurrent = System.DateTime.Now;
                             key1.SetValue("winCurrdll", Common.EncryptString(dtCurrent.Year + "." + dtCurrent.Month + "." + dtCurrent.Day));
@@ -299,7 +297,7 @@ namespace CommonLicenseMgrCs
                     }
                     else
                     {
-                        var key1 = key.CreateSubKey("CIL_TSRIF_EDIPEL");
+                        var key1 = key.CreateSubKey(@"SYSAZO_FIRST_LIC\CIL_TSRIF_EDIPEL");
                         key1.SetValue("winDaysdll", Common.EncryptString("7"));
                         DateTime dtCurrent = System.DateTime.Now;
                         key1.SetValue("winCurrdll", Common.EncryptString(dtCurrent.Year + "." + dtCurrent.Month + "." + dtCurrent.Day));
@@ -918,7 +916,7 @@ namespace CommonLicenseMgrCs
                             {
                                 WriteErrorLogs("NewLicensingImplemented Function() : Unable to find New Licensing Traces in File System Location: " + objFSLicAlias.Location.ToString());
                                 Common.WriteLicErrorLog("NewLicensingImplemented Function() : Unable to find New Licensing Traces in File System Location: " + objFSLicAlias.Location.ToString());
-                                String strDirectory = objFSLicAlias.Location.Replace(@"\LepideLicense.lnc", "");
+                                String strDirectory = objFSLicAlias.Location.Substring(0, objFSLicAlias.Location.LastIndexOf('\\'));
                                 if (!Directory.Exists(strDirectory))
                                 {
                                     Directory.CreateDirectory(strDirectory);
@@ -1128,9 +1126,9 @@ namespace CommonLicenseMgrCs
 
                         if (!isSuccessfull)
                         {
-                            int err = LastError.ErrorNumber;
-                            int errnum = LastError.ExtendedErrorNumber;
-                            string errstr = LastError.ErrorString;
+                            int err = m_TrialLicense.Value.LastError.ErrorNumber;
+                            int errnum = m_TrialLicense.Value.LastError.ExtendedErrorNumber;
+                            string errstr = m_TrialLicense.Value.LastError.ErrorString;
 
                             WriteErrorLogs("Is Evaluation() function, failed to load license info file, location as : " + m_LicAliasMostAccssbleLicLoc.Location + ". ErrorNo: " + err.ToString() + " , ExtendedErrorNumber: " + errnum.ToString() + " , ErrorString: " + errstr);
                             WriteRolledBackErrorLogs("Is Evaluation() function, failed to load license info file, on: " + DateTime.UtcNow.ToString() + ". location as : " + m_LicAliasMostAccssbleLicLoc.Location + ". ErrorNo: " + err.ToString() + " , ExtendedErrorNumber: " + errnum.ToString() + " , ErrorString: " + errstr);
@@ -1202,9 +1200,9 @@ namespace CommonLicenseMgrCs
 
                         if (!isSuccessfull)
                         {
-                            int err = LastError.ErrorNumber;
-                            int errnum = LastError.ExtendedErrorNumber;
-                            string errstr = LastError.ErrorString;
+                            int err = m_TrialLicense.Value.LastError.ErrorNumber;
+                            int errnum = m_TrialLicense.Value.LastError.ExtendedErrorNumber;
+                            string errstr = m_TrialLicense.Value.LastError.ErrorString;
 
                             WriteErrorLogs("Is Evaluation() function, failed to load license info file, location as : " + m_LicAliasMostAccssbleLicLoc.Location + ". ErrorNo: " + err.ToString() + " , ExtendedErrorNumber: " + errnum.ToString() + " , ErrorString: " + errstr);
                             WriteRolledBackErrorLogs("Is Evaluation() function, failed to load license info file, on: " + DateTime.UtcNow.ToString() + ", location as : " + m_LicAliasMostAccssbleLicLoc.Location + ". ErrorNo: " + err.ToString() + " , ExtendedErrorNumber: " + errnum.ToString() + " , ErrorString: " + errstr);
@@ -2161,10 +2159,10 @@ namespace CommonLicenseMgrCs
                 try
                 {
                     Path = Assembly.GetExecutingAssembly().Location;
-                    Path = Path.Substring(0, Path.LastIndexOf('\\'));
+                    Path = Path.Substring(0, Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
                     if (Path.EndsWith("FSA", StringComparison.OrdinalIgnoreCase) || Path.EndsWith("LUPER", StringComparison.OrdinalIgnoreCase) || Path.EndsWith("LADC", StringComparison.OrdinalIgnoreCase))
                     {
-                        Path = Path.Substring(0, Path.LastIndexOf('\\'));
+                        Path = Path.Substring(0, Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
                     }
                 }
                 catch (Exception ex)
