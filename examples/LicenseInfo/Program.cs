@@ -12,7 +12,11 @@ namespace LicenseInfo
         static int Main(string[] args)
         {
             // Windows has this key; Mono's registry starts empty.
-            Registry.ClassesRoot.CreateSubKey(@"Wow6432Node\CLSID").Close();
+            using (RegistryKey clsid = Registry.ClassesRoot.OpenSubKey(@"Wow6432Node\CLSID"))
+            {
+                if (clsid == null)
+                    Registry.ClassesRoot.CreateSubKey(@"Wow6432Node\CLSID").Close();
+            }
 
             LicenseAccessor license;
             try
