@@ -121,8 +121,7 @@ namespace com.softwarekey.Client.Licensing
                 new XAttribute("CompanyName", Base64(Customer.CompanyName)),
                 new XAttribute("FirstName", Base64(Customer.FirstName)),
                 new XAttribute("LastName", Base64(Customer.LastName)),
-                AuthorizedIdentifiers.Select(identifier =>
-                    new XElement("Identifier", new XAttribute("Name", identifier.Name), new XAttribute("Value", Base64(identifier.Value)))));
+                IdentifierElements(AuthorizedIdentifiers));
             license.Add(new XAttribute("Signature", m_EncryptionKey.Sign(license.ToString(SaveOptions.DisableFormatting))));
             return license.ToString(SaveOptions.DisableFormatting);
         }
@@ -188,9 +187,7 @@ namespace com.softwarekey.Client.Licensing
                 new XAttribute("ProductVersion", m_ProductVersion),
                 new XAttribute("InstallationID", InstallationID),
                 new XAttribute("SessionCode", m_SessionCode),
-                CurrentIdentifiers.Select(identifier =>
-                    new XElement("Identifier", new XAttribute("Name", identifier.Name), new XAttribute("Value", identifier.Value))))
-                .ToString(SaveOptions.DisableFormatting);
+                IdentifierElements(CurrentIdentifiers)).ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>A refusal sets LastError; a grant hands on the licence it carries.</summary>
@@ -214,6 +211,12 @@ namespace com.softwarekey.Client.Licensing
         {
             LastError = new LicenseError(errorCode, errorCode, new Exception(message));
             return false;
+        }
+
+        private static IEnumerable<XElement> IdentifierElements(List<SystemIdentifier> identifiers)
+        {
+            return identifiers.Select(identifier =>
+                new XElement("Identifier", new XAttribute("Name", identifier.Name), new XAttribute("Value", Base64(identifier.Value))));
         }
 
         private static string Base64(string text)
