@@ -2187,7 +2187,7 @@ namespace CommonLicenseMgrCs
 
                     OPRes = OPRes ^ 9000;
 
-                    byte[] Temparray = new byte[] { Convert.ToByte(OPRes) };
+                    byte[] Temparray = new byte[] { (byte)OPRes };
                     byte[] Resarray = Encoding.Convert(Encoding.Default, Encoding.Unicode, Temparray);
                     sb.Append(Convert.ToChar(Resarray[0]));
                 }

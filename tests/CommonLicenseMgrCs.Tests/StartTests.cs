@@ -52,6 +52,25 @@ namespace CommonLicenseMgrCs.Tests
         }
 
         [Fact]
+        public void StartAfterARollbackReactivatesFromLicInfoAndIsRefusedByTheServer()
+        {
+            LASLicense first = new LASLicense("FSA", Machine.Salt);
+            string licInfo = first.ExecutionPath + @"\License\LicInfo.dat";
+            File.WriteAllLines(licInfo, new[] { first.EncryptString("online"), first.EncryptString("1001"), first.EncryptString("password") });
+
+            try
+            {
+                LASLicense later = new LASLicense("FSA", Machine.Salt);
+                Assert.True(later.HasError());
+                Assert.Equal("License not enabled.", later.GetLastError());
+            }
+            finally
+            {
+                File.Delete(licInfo);
+            }
+        }
+
+        [Fact]
         public void ExpiredLegacyLicenseIsReadAndAddsNoFeature()
         {
             // A pre-2016 licence: a zip holding one Unicode text file; line 7 the mode, 10 the company, 11 the expiry.
