@@ -12,7 +12,7 @@ namespace CommonLicenseMgrCs
     class Features
     {
         #region fields
-        Dictionary<string, Feature> m_Features = new Dictionary<string, Feature>();
+        Dictionary<string, Feature> m_Features = new Dictionary<string, Feature>(StringComparer.OrdinalIgnoreCase);
         #endregion fields
 
         #region constructor

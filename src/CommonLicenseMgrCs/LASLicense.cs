@@ -1403,7 +1403,7 @@ namespace CommonLicenseMgrCs
 
         public Boolean ReloadLocalLicense()
         {
-            LoadFile(LicenseEssentials.LicenseCopyLocations[0].Location);
+            Load(Common.DecryptString(File.ReadAllText(LicenseEssentials.LicenseCopyLocations[0].Location)));
 
             if (IsEvaluation())
             {

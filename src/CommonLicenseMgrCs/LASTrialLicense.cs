@@ -265,7 +265,7 @@ namespace CommonLicenseMgrCs
             WriteErrorLogs("In CreateEvaluation Function(), after writing aliases");
             // 4 here (instead of 6) because we only create 3 aliases only for evaluation and 1 for 
             // default license location
-            if (total1 < 4)
+            if (written1 < 4)
             {
                 WriteErrorLogs("In CreateEvaluation Function(), after writing aliases, files less than 4 written");
                 return false;
@@ -289,7 +289,7 @@ namespace CommonLicenseMgrCs
             WriteAliases(out written, out total);
             // 4 here (instead of 6) because we only create 3 aliases only for evaluation and 1 for 
             // default license location
-            if (total < 4)
+            if (written < 4)
                 return false;
 
             return true;
@@ -369,7 +369,7 @@ namespace CommonLicenseMgrCs
 
             int written, total;
             WriteAliases(out written, out total, true);
-            if (total < 5) return false;
+            if (written < 5) return false;
 
             return WriteLicenseFile(LASLicCopy.DefaultLicenseLocation);
         }

@@ -18,7 +18,11 @@ namespace CommonLicenseMgrCs
 
         public override bool Validate()
         {
-            return LicenseEssentials.LicenseCopyLocations.Select(itm => itm.Contents).Distinct().Count() == 1;
+            if (LicenseEssentials.LicenseCopyLocations.Select(itm => itm.Contents).Distinct().Count() == 1)
+                return true;
+
+            LastError = new LicenseError(LASLicenseErrorCodes.LICENSE_COPY_MISSING_ERROR, LASLicenseErrorCodes.LICENSE_COPY_MISSING_ERROR, new Exception(LASLicenseErrorCodes.GetErrorDescription(LASLicenseErrorCodes.LICENSE_COPY_MISSING_ERROR)));
+            return false;
         }
     }
     public sealed class LicenseAccessor

@@ -71,6 +71,25 @@ namespace CommonLicenseMgrCs.Tests
         }
 
         [Fact]
+        public void TrialIsNotReportedCreatedWhenACopyCannotBeWritten()
+        {
+            Directory.CreateDirectory(LicenseEssentials.LicenseCopyLocations[1].Location);
+            Assert.False(new LASTrialLicense().CreateFreshEvaluation());
+        }
+
+        [Fact]
+        public void ReloadReadsTheLocalCopyAndValidationNamesACopyThatDiffers()
+        {
+            LASLicense license = new LASLicense("FSA", Machine.Salt);
+            Assert.True(license.ReloadLocalLicense());
+            Assert.False(license.HasError());
+
+            LicenseEssentials.LicenseCopyLocations[4].WriteAlias("tampered");
+            Assert.False(license.ValidateLicense());
+            Assert.Equal("License incomplete or tempered with. Please contact support@vendor.example.", license.GetLastError());
+        }
+
+        [Fact]
         public void ExpiredLegacyLicenseIsReadAndAddsNoFeature()
         {
             // A pre-2016 licence: a zip holding one Unicode text file; line 7 the mode, 10 the company, 11 the expiry.
@@ -114,6 +133,7 @@ namespace CommonLicenseMgrCs.Tests
             Assert.Equal(new DateTime(2020, 1, 31), license.SupportEndDate);
             var features = license.GetFeatureWiseLicenseInfo();
             Assert.Contains("File Server<#LEPBRK#>True<#LEPBRK#>10", features);
+            Assert.Single(features, feature => feature.StartsWith("Data Discovery and Classification"));
             Assert.Contains("SQL Server<#LEPBRK#>False<#LEPBRK#>0", features);
             Assert.Contains("Data Discovery and Classification<#LEPBRK#>True<#LEPBRK#>5<#LICBRK#>Perpetual<#LICBRK#>N/A", features);
             Assert.Contains("DDC Exchange<#LEPBRK#>True<#LEPBRK#>2<#LICBRK#>Subscription<#LICBRK#>" + new DateTime(2020, 1, 31, 23, 59, 59), features);
