@@ -16,22 +16,19 @@ namespace CommonLicenseMgrCs
             StringBuilder sbde = new StringBuilder();
             try
             {
-                string temp = "";
+                string reversed = "";
                 foreach (char ch in inputString.Reverse())
                 {
-                    temp += ch;
+                    reversed += ch;
                 }
-                while (temp.Length != 0)
+                while (reversed.Length != 0)
                 {
-                    string s1 = temp.Substring(0, 2);
-                    temp = temp.Substring(2);
-                    long ss = Convert.ToInt64(s1, 16);
-                    int s3 = Convert.ToInt32(ss);
-                    int s5 = s3 ^ 9000;
-                    byte[] bts = new byte[] { (byte)s5 };
-                    byte[] bst = Encoding.Convert(Encoding.Default, Encoding.Unicode, bts);//Second Encoding Applying                
-                    char s6 = Convert.ToChar(bst[0]);
-                    sbde.Append(s6);
+                    string hexPair = reversed.Substring(0, 2);
+                    reversed = reversed.Substring(2);
+                    int code = Convert.ToInt32(hexPair, 16) ^ 9000;
+                    byte[] bytes = new byte[] { (byte)code };
+                    byte[] unicodeBytes = Encoding.Convert(Encoding.Default, Encoding.Unicode, bytes);//Second Encoding Applying                
+                    sbde.Append(Convert.ToChar(unicodeBytes[0]));
                 }
             }
             catch
@@ -44,22 +41,20 @@ namespace CommonLicenseMgrCs
         internal static string EncryptString(string plainString)
         {
             StringBuilder sbe = new StringBuilder();
-            StringBuilder sb1 = new StringBuilder();
+            StringBuilder sbHex = new StringBuilder();
             foreach (char ch in plainString)
             {
-                long s1 = Convert.ToInt64(ch);
-                s1 = s1 ^ 9000;
-                char ch2 = (char)s1;
-                int s2 = (int)Convert.ToInt32(ch2);
-                string r1 = s2.ToString("X").TrimStart("23".ToCharArray());
-                sb1.Append(r1);
+                long code = Convert.ToInt64(ch);
+                code = code ^ 9000;
+                char xoredChar = (char)code;
+                int xored = Convert.ToInt32(xoredChar);
+                string hex = xored.ToString("X").TrimStart("23".ToCharArray());
+                sbHex.Append(hex);
             }
-            foreach (char ch1 in sb1.ToString().Reverse())
+            foreach (char ch1 in sbHex.ToString().Reverse())
             {
                 sbe.Append(ch1);
             }
-            byte[] bytesc = Encoding.Unicode.GetBytes(sbe.ToString());
-            byte[] bytesc11 = Encoding.Convert(Encoding.Default, Encoding.Unicode, bytesc);
             return sbe.ToString();
         }
 
@@ -102,7 +97,7 @@ namespace CommonLicenseMgrCs
                 // write executable location in log file if error occured coulden't read lic directory
                 if (Errors.Contains("License ID :"))
                 {
-                    string executablePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                    string executablePath = Assembly.GetExecutingAssembly().Location;
 
                     File.AppendAllText(str_file_path + "\\ErrorLogs.txt", DateTime.Now.ToString() + "    Executing Loction : " + executablePath + Environment.NewLine);
 
@@ -122,7 +117,7 @@ namespace CommonLicenseMgrCs
 
             }
 
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -134,10 +129,9 @@ namespace CommonLicenseMgrCs
             try
             {
                 FileInfo file = new FileInfo(str_FilePath);
-                var sb = file.Length;
-                val = (sb / 1024f) / 1024f;
+                val = (file.Length / 1024f) / 1024f;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
