@@ -123,8 +123,7 @@ namespace CommonLicenseMgrCs
         {
             try
             {
-                string driveName = "C:";
-                string strFilePath = driveName + @"\DllErrorLogs"; ;
+                string strFilePath = @"C:\DllErrorLogs";
 
                 if (Directory.Exists(strFilePath))
                 {
@@ -132,8 +131,7 @@ namespace CommonLicenseMgrCs
                     if (File.Exists(strFilePath))
                     {
                         FileInfo fi = new FileInfo(strFilePath);
-                        long length = fi.Length;
-                        var nSize = (length / (1024 * 1024));
+                        var nSize = fi.Length / (1024 * 1024);
                         if (nSize > 1)
                         {
                             File.Delete(strFilePath);
@@ -153,10 +151,6 @@ namespace CommonLicenseMgrCs
             catch (Exception)
             {
             }
-            catch
-            {
-
-            }
         }
 
         /// <summary>
@@ -167,8 +161,7 @@ namespace CommonLicenseMgrCs
         {
             try
             {
-                string driveName = "C:";
-                string strFilePath = driveName + @"\DllErrorLogs"; ;
+                string strFilePath = @"C:\DllErrorLogs";
 
                 if (Directory.Exists(strFilePath))
                 {
@@ -179,8 +172,7 @@ namespace CommonLicenseMgrCs
                         if (File.Exists(strFilePath))
                         {
                             FileInfo fi = new FileInfo(strFilePath);
-                            long length = fi.Length;
-                            var nSize = (length / (1024 * 1024));
+                            var nSize = fi.Length / (1024 * 1024);
                             if (nSize > 10)
                             {
                                 File.Delete(strFilePath);
@@ -200,10 +192,6 @@ namespace CommonLicenseMgrCs
             }
             catch (Exception)
             {
-            }
-            catch
-            {
-
             }
         }
 
