@@ -206,7 +206,7 @@ namespace CommonLicenseMgrCs
         }
 
         public Feature(string name, bool enabled, string displayName, int enabledCount, bool inheritLicenseExpiry, DateTime expiryDate, bool inheritLicenseType, LASLicenseType licenseType)
-            : this(name, enabled, displayName, (long)enabledCount)
+            : this(name, enabled, displayName, enabledCount)
         {
             if (!inheritLicenseExpiry && expiryDate.Equals(DateTime.MinValue))
             {
