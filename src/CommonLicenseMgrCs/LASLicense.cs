@@ -991,7 +991,7 @@ namespace CommonLicenseMgrCs
         }
 
         private int GetOldLicenseInformation(String strpath, ref string strDnsName, ref string strnEnabledUserCount, ref string strHardDriveSerialNumber, ref string strHardDriveModelNumber, ref string strNumberOfLic,
-                ref string strUniqueId12755, String m_strDnsName, ref string strLicType, ref string strSupportOrNormal, ref string strCompany, ref string strExpiry)
+                ref string strUniqueId, String m_strDnsName, ref string strLicType, ref string strSupportOrNormal, ref string strCompany, ref string strExpiry)
         {
             int retValue = 0;
             return retValue;
@@ -1831,7 +1831,7 @@ namespace CommonLicenseMgrCs
                     String strExpiry;
                     if (kvp.Value.DisplayName.Equals("Data Discovery and Classification", StringComparison.OrdinalIgnoreCase))
                     {
-                        strExpiry = (kvp.Value.ExpiryDate).ToString();
+                        strExpiry = kvp.Value.ExpiryDate.ToString();
                         if (kvp.Value.ExpiryDate == DateTime.MaxValue)
                         {
                             strExpiry = "N/A";
@@ -1840,35 +1840,23 @@ namespace CommonLicenseMgrCs
                         {
                             if (kvp.Value.ExpiryDate == DateTime.MinValue)
                             {
-                                DateTime limitedExpiry = m_TrialLicense.Value.EffectiveEndDate;
-                                DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                                DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                                DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                                strExpiry = (updatedLimitedExpiry2).ToString();
+                                strExpiry = m_TrialLicense.Value.EffectiveEndDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                             else
                             {
-                                DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                                DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                                DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                                DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                                strExpiry = (updatedLimitedExpiry2).ToString();
+                                strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                         }
                         else
                         {
-                            DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                            DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                            DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                            DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                            strExpiry = (updatedLimitedExpiry2).ToString();
+                            strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                         }
 
                         strList.Add(kvp.Value.DisplayName + "<#LEPBRK#>" + kvp.Value.Enabled + "<#LEPBRK#>" + kvp.Value.EnabledCount + "<#LICBRK#>" + kvp.Value.LicenseType + "<#LICBRK#>" + strExpiry);
                     }
                     else if (kvp.Value.DisplayName.Equals("DDC Exchange", StringComparison.OrdinalIgnoreCase))
                     {
-                        strExpiry = (kvp.Value.ExpiryDate).ToString();
+                        strExpiry = kvp.Value.ExpiryDate.ToString();
                         if (kvp.Value.ExpiryDate == DateTime.MaxValue)
                         {
                             strExpiry = "N/A";
@@ -1877,35 +1865,23 @@ namespace CommonLicenseMgrCs
                         {
                             if (kvp.Value.ExpiryDate == DateTime.MinValue)
                             {
-                                DateTime limitedExpiry = m_TrialLicense.Value.EffectiveEndDate;
-                                DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                                DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                                DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                                strExpiry = (updatedLimitedExpiry2).ToString();
+                                strExpiry = m_TrialLicense.Value.EffectiveEndDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                             else
                             {
-                                DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                                DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                                DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                                DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                                strExpiry = (updatedLimitedExpiry2).ToString();
+                                strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                         }
                         else
                         {
-                            DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                            DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                            DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                            DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                            strExpiry = (updatedLimitedExpiry2).ToString();
+                            strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                         }
 
                         strList.Add(kvp.Value.DisplayName + "<#LEPBRK#>" + kvp.Value.Enabled + "<#LEPBRK#>" + kvp.Value.EnabledCount + "<#LICBRK#>" + kvp.Value.LicenseType + "<#LICBRK#>" + strExpiry);
                     }
                     else if (kvp.Value.DisplayName.Equals("DDC SharePoint", StringComparison.OrdinalIgnoreCase))
                     {
-                        strExpiry = (kvp.Value.ExpiryDate).ToString();
+                        strExpiry = kvp.Value.ExpiryDate.ToString();
                         if (kvp.Value.ExpiryDate == DateTime.MaxValue)
                         {
                             strExpiry = "N/A";
@@ -1914,35 +1890,23 @@ namespace CommonLicenseMgrCs
                         {
                             if (kvp.Value.ExpiryDate == DateTime.MinValue)
                             {
-                                DateTime limitedExpiry = m_TrialLicense.Value.EffectiveEndDate;
-                                DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                                DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                                DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                                strExpiry = (updatedLimitedExpiry2).ToString();
+                                strExpiry = m_TrialLicense.Value.EffectiveEndDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                             else
                             {
-                                DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                                DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                                DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                                DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                                strExpiry = (updatedLimitedExpiry2).ToString();
+                                strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                         }
                         else
                         {
-                            DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                            DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                            DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                            DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                            strExpiry = (updatedLimitedExpiry2).ToString();
+                            strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                         }
 
                         strList.Add(kvp.Value.DisplayName + "<#LEPBRK#>" + kvp.Value.Enabled + "<#LEPBRK#>" + kvp.Value.EnabledCount + "<#LICBRK#>" + kvp.Value.LicenseType + "<#LICBRK#>" + strExpiry);
                     }
                     else if (kvp.Value.DisplayName.Equals("DDC OneDrive", StringComparison.OrdinalIgnoreCase))
                     {
-                        strExpiry = (kvp.Value.ExpiryDate).ToString();
+                        strExpiry = kvp.Value.ExpiryDate.ToString();
                         if (kvp.Value.ExpiryDate == DateTime.MaxValue)
                         {
                             strExpiry = "N/A";
@@ -1951,35 +1915,23 @@ namespace CommonLicenseMgrCs
                         {
                             if (kvp.Value.ExpiryDate == DateTime.MinValue)
                             {
-                                DateTime limitedExpiry = m_TrialLicense.Value.EffectiveEndDate;
-                                DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                                DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                                DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                                strExpiry = (updatedLimitedExpiry2).ToString();
+                                strExpiry = m_TrialLicense.Value.EffectiveEndDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                             else
                             {
-                                DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                                DateTime updatedLimitedExpiry = limitedExpiry.AddHours(23);
-                                DateTime updatedLimitedExpiry1 = updatedLimitedExpiry.AddMinutes(59);
-                                DateTime updatedLimitedExpiry2 = updatedLimitedExpiry1.AddSeconds(59);
-                                strExpiry = (updatedLimitedExpiry2).ToString();
+                                strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                         }
                         else
                         {
-                            DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                            limitedExpiry = limitedExpiry.AddHours(23).AddMinutes(59);
-                            limitedExpiry = limitedExpiry.AddSeconds(59);
-                            strExpiry = (limitedExpiry).ToString();
+                            strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                         }
 
                         strList.Add(kvp.Value.DisplayName + "<#LEPBRK#>" + kvp.Value.Enabled + "<#LEPBRK#>" + kvp.Value.EnabledCount + "<#LICBRK#>" + kvp.Value.LicenseType + "<#LICBRK#>" + strExpiry);
                     }
                     else if (kvp.Value.DisplayName.Equals("DDC Dropbox", StringComparison.OrdinalIgnoreCase))
                     {
-                        DateTime limitedExpiry = kvp.Value.ExpiryDate;
-                        strExpiry = (limitedExpiry).ToString();
+                        strExpiry = kvp.Value.ExpiryDate.ToString();
                         if (kvp.Value.ExpiryDate == DateTime.MaxValue)
                         {
                             strExpiry = "N/A";
@@ -1988,28 +1940,16 @@ namespace CommonLicenseMgrCs
                         {
                             if (kvp.Value.ExpiryDate == DateTime.MinValue)
                             {
-                                limitedExpiry = m_TrialLicense.Value.EffectiveEndDate;
-                                limitedExpiry = limitedExpiry.AddHours(23);
-                                limitedExpiry = limitedExpiry.AddMinutes(59);
-                                limitedExpiry = limitedExpiry.AddSeconds(59);
-                                strExpiry = (limitedExpiry).ToString();
+                                strExpiry = m_TrialLicense.Value.EffectiveEndDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                             else
                             {
-                                limitedExpiry = kvp.Value.ExpiryDate;
-                                limitedExpiry = limitedExpiry.AddHours(23);
-                                limitedExpiry = limitedExpiry.AddMinutes(59);
-                                limitedExpiry = limitedExpiry.AddSeconds(59);
-                                strExpiry = (limitedExpiry).ToString();
+                                strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                             }
                         }
                         else
                         {
-                            limitedExpiry = kvp.Value.ExpiryDate;
-                            limitedExpiry = limitedExpiry.AddHours(23);
-                            limitedExpiry = limitedExpiry.AddMinutes(59);
-                            limitedExpiry = limitedExpiry.AddSeconds(59);
-                            strExpiry = (limitedExpiry).ToString();
+                            strExpiry = kvp.Value.ExpiryDate.AddHours(23).AddMinutes(59).AddSeconds(59).ToString();
                         }
 
                         strList.Add(kvp.Value.DisplayName + "<#LEPBRK#>" + kvp.Value.Enabled + "<#LEPBRK#>" + kvp.Value.EnabledCount + "<#LICBRK#>" + kvp.Value.LicenseType + "<#LICBRK#>" + strExpiry);
@@ -2029,16 +1969,14 @@ namespace CommonLicenseMgrCs
         {
             try
             {
-                string fldrPth = "C:";
-                fldrPth = fldrPth + @"\DllErrorLogs";
+                string fldrPth = @"C:\DllErrorLogs";
                 if (Directory.Exists(fldrPth))
                 {
                     fldrPth = fldrPth + @"\DllActivityLogs.txt";
                     if (File.Exists(fldrPth))
                     {
                         FileInfo fi = new FileInfo(fldrPth);
-                        long bytes = fi.Length;
-                        long tempFileSize = bytes / 1048576;
+                        long tempFileSize = fi.Length / 1048576;
                         if (tempFileSize > 1)
                         {
                             File.Delete(fldrPth);
@@ -2049,14 +1987,12 @@ namespace CommonLicenseMgrCs
                     strLine1 += "\r\n-----------------------------Error-----------------------------\r\n\r\n";
                     File.AppendAllText(fldrPth, strLine1);
 
-                    IEnumerable<string> fileList;
-                    fileList = System.IO.Directory.EnumerateFiles(@"C:\DllErrorLogs", "*.txt");
+                    IEnumerable<string> fileList = Directory.EnumerateFiles(@"C:\DllErrorLogs", "*.txt");
                     foreach (string filePath in fileList)
                     {
                         if (File.Exists(filePath))
                         {
-                            double tempFileSizeInMb = GetFileSizeInMB(filePath);
-                            if (tempFileSizeInMb > 1)
+                            if (GetFileSizeInMB(filePath) > 1)
                             {
                                 File.Delete(filePath);
                             }
@@ -2064,11 +2000,9 @@ namespace CommonLicenseMgrCs
                     }
                 }
             }
-            catch (System.IO.IOException iox)
+            catch (System.IO.IOException)
             { }
-            catch (Exception e)
-            { }
-            catch
+            catch (Exception)
             { }
         }
 
@@ -2078,10 +2012,9 @@ namespace CommonLicenseMgrCs
             try
             {
                 FileInfo fi = new FileInfo(str_FilePath);
-                long bytestemp = fi.Length;
-                returnValue = bytestemp / 1024f / 1024f;
+                returnValue = fi.Length / 1024f / 1024f;
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
             return returnValue;
         }
@@ -2090,8 +2023,7 @@ namespace CommonLicenseMgrCs
         {
             try
             {
-                string fldrPth = "C:";
-                fldrPth = fldrPth + @"\DllErrorLogs";
+                string fldrPth = @"C:\DllErrorLogs";
                 if (Directory.Exists(fldrPth))
                 {
                     String strRolledBackPath = fldrPth + @"\RolledBack.txt";
@@ -2101,8 +2033,7 @@ namespace CommonLicenseMgrCs
                         if (File.Exists(fldrPth))
                         {
                             FileInfo fi = new FileInfo(fldrPth);
-                            long bytes = fi.Length;
-                            long tempFileSize = bytes / 1048576;
+                            long tempFileSize = fi.Length / 1048576;
                             if (tempFileSize > 10)
                             {
                                 File.Delete(fldrPth);
@@ -2115,11 +2046,9 @@ namespace CommonLicenseMgrCs
                     }
                 }
             }
-            catch (System.IO.IOException iox)
+            catch (System.IO.IOException)
             { }
-            catch (Exception e)
-            { }
-            catch
+            catch (Exception)
             { }
         }
 
@@ -2155,19 +2084,19 @@ namespace CommonLicenseMgrCs
         {
             get
             {
-                string Path = System.Environment.CurrentDirectory;
+                string strPath = System.Environment.CurrentDirectory;
                 try
                 {
-                    Path = Assembly.GetExecutingAssembly().Location;
-                    Path = Path.Substring(0, Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
-                    if (Path.EndsWith("FSA", StringComparison.OrdinalIgnoreCase) || Path.EndsWith("LUPER", StringComparison.OrdinalIgnoreCase) || Path.EndsWith("LADC", StringComparison.OrdinalIgnoreCase))
+                    strPath = Assembly.GetExecutingAssembly().Location;
+                    strPath = strPath.Substring(0, strPath.LastIndexOf(Path.DirectorySeparatorChar));
+                    if (strPath.EndsWith("FSA", StringComparison.OrdinalIgnoreCase) || strPath.EndsWith("LUPER", StringComparison.OrdinalIgnoreCase) || strPath.EndsWith("LADC", StringComparison.OrdinalIgnoreCase))
                     {
-                        Path = Path.Substring(0, Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
+                        strPath = strPath.Substring(0, strPath.LastIndexOf(Path.DirectorySeparatorChar));
                     }
                 }
-                catch (Exception ex)
-                { String str = ex.Message; }
-                return Path;
+                catch (Exception)
+                { }
+                return strPath;
             }
         }
 
@@ -2201,7 +2130,6 @@ namespace CommonLicenseMgrCs
 
         internal String EncryptString(String plainString)
         {
-            string strEncrValue = "";
             StringBuilder sb = new StringBuilder();
             foreach (char c in plainString)
             {
@@ -2214,12 +2142,7 @@ namespace CommonLicenseMgrCs
                 string str1 = iInt.ToString("X").TrimStart("23".ToCharArray());
                 sb.Append(str1);
             }
-            strEncrValue = sb.ToString();
-
-            byte[] Temparray = Encoding.Unicode.GetBytes(strEncrValue.ToString());
-            byte[] Resarray = Encoding.Convert(Encoding.Default, Encoding.Unicode, Temparray);
-
-            return strEncrValue.ToString();
+            return sb.ToString();
         }
 
         #endregion
